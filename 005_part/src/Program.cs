@@ -77,10 +77,9 @@ class Program
 
         await Task.Delay(1000);
 
-        // read_flag starts at 0 and is passed by ref together with state_ul, so MotorREAD may
-        // overwrite the array from the earlier moves.
+        // read_flag receives the torque switch, and state_ul is replaced by the fresh reply.
         byte read_flag = 0;
-        state_u = mode1.MotorREAD(id, target_id, ref state_ul, ref read_flag, MODE);
+        state_u = mode1.MotorREAD(id, target_id, out read_flag, out state_ul, MODE);
         Console.WriteLine("{0} {1}", "MotorREAD", state_u.ToString("x"));
 
         Console.WriteLine("[位置, 速度, 電流, 推定トルク, PWM出力, モータ温度, CPU温度, 入力電圧]");

@@ -304,7 +304,7 @@ namespace PMX
     /// Framing helpers shared by every transport. The two virtual exchange methods are meant to be
     /// overridden by a real interface.
     /// </summary>
-    public class PmxBase
+    public partial class PmxBase
     {
         /// <summary>
         /// CRC 계산을 위한 테이블.
