@@ -188,7 +188,8 @@ namespace pmx_formSample
         {
             int baudrate = (int)baudrateComboBox.SelectedItem;
             // Keep parity and timeout the same as in openButton_Click.
-            pmx.setSerialParameters(baudrate, Parity.None, 1000);
+            if (pmx.portIsOpen)
+                pmx.setSerialParameters(baudrate, Parity.None, 1000);
         }
     }
 }
