@@ -7,12 +7,20 @@
 // Start: dotnet run --project stubs/PmxServo -- COM3     (runs until stopped)
 using System.Diagnostics;
 using System.IO.Ports;
+using System.Runtime.InteropServices;
 using PMX;
 
 string portName = args.Length > 0 ? args[0] : "COM3";
+void Unlink()
+{
+    File.Delete(portName);
+    File.Delete(portName + ".servo");
+}
+Unlink();
 var socat = Process.Start("socat", $"pty,raw,echo=0,link={portName} pty,raw,echo=0,link={portName}.servo");
-AppDomain.CurrentDomain.ProcessExit += (s, e) => { if (!socat.HasExited) socat.Kill(); };
-Console.CancelKeyPress += (s, e) => { if (!socat.HasExited) socat.Kill(); };
+// socat and its links go with this program, however it is stopped.
+var stops = new[] { PosixSignal.SIGINT, PosixSignal.SIGTERM, PosixSignal.SIGHUP }
+    .Select(signal => PosixSignalRegistration.Create(signal, c => { if (!socat.HasExited) socat.Kill(); Unlink(); })).ToArray();
 while (!File.Exists(portName + ".servo") || !File.Exists(portName))
 {
     if (socat.HasExited) { Console.WriteLine("socat did not start"); return 1; }
@@ -25,7 +33,7 @@ var unit = new Servo();
 Console.WriteLine($"servo ID {unit.Id} on {portName}");
 
 var frame = new List<byte>();
-while (true)
+while (!socat.HasExited)
 {
     frame.Add((byte)line.ReadByte());
     // Resynchronize on the two start bytes and a plausible Length.
@@ -47,6 +55,8 @@ while (true)
         unit.Start();
     }
 }
+GC.KeepAlive(stops);
+return 0;
 
 /// <summary>
 /// The unit: RAM at the RamAddrList addresses, its ROM copy, and the system settings.
