@@ -64,6 +64,19 @@ namespace PMX
             return status;
         }
 
+        /// <summary>
+        /// How many of the low `bits` bits of value are set.
+        /// </summary>
+        private static int bitCount(int value, int bits)
+        {
+            int count = 0;
+            for (int i = 0; i < bits; i++)
+            {
+                if ((value & (1 << i)) != 0) count++;
+            }
+            return count;
+        }
+
         private static byte[] toBytes(int value)
         {
             return new byte[] { (byte)(value & 0xff), (byte)((value >> 8) & 0xff) };
@@ -103,12 +116,7 @@ namespace PMX
         private static ushort decodeMotorData(List<byte> data, byte receiveMode, byte controlMode, out int[] receiveData)
         {
             receiveData = new int[8];
-            int count = 0;
-            for (int i = 0; i < 8; i++)
-            {
-                if ((receiveMode & (1 << i)) != 0) count++;
-            }
-            if (data.Count != 2 * count)
+            if (data.Count != 2 * bitCount(receiveMode, 8))
                 return (ushort)ComError.MotorREADConvertError;
 
             int p = 0;
@@ -210,12 +218,8 @@ namespace PMX
         /// </summary>
         public ushort MotorWRITE(byte id, int[] writeData, byte receiveMode, out int[] receiveData, byte controlMode)
         {
-            int goals = 0;
-            for (int i = 0; i < 6; i++)
-            {
-                if ((controlMode & (1 << i)) != 0) goals++;
-            }
-            if (writeData == null || writeData.Length != goals)
+            // Position, Speed, Current, Torque, PWM and Time each take a goal.
+            if (writeData == null || writeData.Length != bitCount(controlMode, 6))
             {
                 receiveData = new int[8];
                 return (ushort)ComError.FormatError;
