@@ -177,22 +177,47 @@ public class WindowJob
 
 public class GroupSyncJob
 {
-    [Fact]
-    public void GoalsOfTwoMotorsInOneBroadcastFrame()
+    /// <summary>
+    /// Sends the goals of two motors (9000 and -4500) as a group into one end of a socat pair and
+    /// returns the first count bytes the other end got.
+    /// </summary>
+    static byte[] Send(int count, Action<PmxMotor>? setMode = null, bool thenNothing = false)
     {
         using var bench = new Bench("COM3", servo: false);
         var pmx = bench.Open();
-        var other = new System.IO.Ports.SerialPort(bench.Path("COM3.servo")) { ReadTimeout = 1000 };
+        using var other = new System.IO.Ports.SerialPort(bench.Path("COM3.servo")) { ReadTimeout = 1000 };
         other.Open();
-
-        var group = new PmxGroupSync();
-        group.Add(new PmxMotor { Id = 1, Comm = pmx, CmdGoalPosition = 9000 });
-        group.Add(new PmxMotor { Id = 2, Comm = pmx, CmdGoalPosition = 4500 });
+        var motors = new[] { new PmxMotor { Id = 1, Comm = pmx, CmdGoalPosition = 9000 }, new PmxMotor { Id = 2, Comm = pmx, CmdGoalPosition = -4500 } };
+        foreach (var motor in motors) setMode?.Invoke(motor);
+        var group = new PmxGroupSync(motors);
         group.sendMotorGoalPosition();
 
-        var frame = new byte[11];
-        for (int i = 0; i < frame.Length; i++) frame[i] = (byte)other.ReadByte();
-        Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFE, 0x0A, 0xA1, 0xBC, 0x02, 0x28, 0x23, 0x94, 0x11 }, frame);
-        other.Close();
+        var got = new byte[count];
+        for (int i = 0; i < count; i++) got[i] = (byte)other.ReadByte();
+        if (thenNothing)
+        {
+            group.Dispose();
+            group.sendMotorGoalPosition();
+            Assert.Throws<TimeoutException>(() => other.ReadByte());
+        }
+        pmx.close();
+        return got;
+    }
+
+    [Fact]
+    public void GoalsOfTwoMotorsInOneBroadcastFrameUntilDisposed()
+    {
+        var got = Send(2 * 2 + 64, thenNothing: true);
+
+        Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFE, 0x0B, 0xA1, 0xBC, 0x02, 0x28, 0x23, 0x6C, 0xEE }, got[..11]);
+    }
+
+    [Fact]
+    public void SpeedAndHoldGoOutInTheirOwnFrames()
+    {
+        var got = Send(2 * 2 + 64 + 64 + 64, m => (m.ControlMode, m.NextControlMode, m.TorqueMode) = (ControlMode.Speed, ControlMode.Speed, TorqueSwitchType.Hold));
+
+        Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFE, 0x09, 0xA1, 0xF5, 0x01, 0x02, 0x02 }, got[68..77]);
+        Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFE, 0x09, 0xA1, 0xF4, 0x01, 0x08, 0x00 }, got[132..141]);
     }
 }

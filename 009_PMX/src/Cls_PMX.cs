@@ -107,10 +107,9 @@ namespace PMX
             bT[i++] = (Byte)PMX1[0].Comm.txStartByte1;
             bT[i++] = (Byte)(PMX1[0].Comm.txStartByte2 + (Byte)_transactionType);
             bT[i++] = 0xfe;
-            // The length counts 7 header bytes plus 2 per motor, minus the byte that is not
-            // counted. For 3 motors that is 12. The value is cast to a byte, so very large groups
-            // wrap.
-            bT[i++] = (Byte)((2 * PMX1.Count) + 6);
+            // The length counts 7 header bytes plus 2 per motor. For 3 motors that is 13. The
+            // value is cast to a byte, so very large groups wrap.
+            bT[i++] = (Byte)((2 * PMX1.Count) + 7);
             bT[i++] = 0xa1;
             // The address is sent low byte first: 700 is sent as 0xBC, 0x02.
             bT[i++] = (byte)((int)RamAddrList.GoalCommandValue1 % 256);
@@ -121,7 +120,7 @@ namespace PMX
                 // Each goal is sent low byte first, in the same order as the motor list. The order
                 // of the list therefore decides which goal belongs to which slot.
                 bT[i++] = (byte)(tmp.CmdGoalPosition % 256);
-                bT[i++] = (byte)(tmp.CmdGoalPosition / 256);
+                bT[i++] = (byte)(tmp.CmdGoalPosition >> 8);
             }
 
             txBuf.AddRange(bT);
@@ -139,13 +138,13 @@ namespace PMX
                 {
                     bControl[i++] = (Byte)PMX1[0].Comm.txStartByte1;
                     bControl[i++] = (Byte)(PMX1[0].Comm.txStartByte2 + (Byte)_transactionType);
-                    bControl[i++] = (Byte)data[0];
-                    bControl[i++] = (Byte)data[1];
                     bControl[i++] = (Byte)data[2];
                     bControl[i++] = (Byte)data[3];
                     bControl[i++] = (Byte)data[4];
                     bControl[i++] = (Byte)data[5];
                     bControl[i++] = (Byte)data[6];
+                    bControl[i++] = (Byte)data[7];
+                    bControl[i++] = (Byte)data[8];
 
                     txBuf.AddRange(bControl);
                     PMX1[0].Comm.synchronizeNoRead(txBuf);
@@ -164,13 +163,13 @@ namespace PMX
                 {
                     bTorque[i++] = (Byte)PMX1[0].Comm.txStartByte1;
                     bTorque[i++] = (Byte)(PMX1[0].Comm.txStartByte2 + (Byte)_transactionType);
-                    bTorque[i++] = (Byte)data[0];
-                    bTorque[i++] = (Byte)data[1];
                     bTorque[i++] = (Byte)data[2];
                     bTorque[i++] = (Byte)data[3];
                     bTorque[i++] = (Byte)data[4];
                     bTorque[i++] = (Byte)data[5];
                     bTorque[i++] = (Byte)data[6];
+                    bTorque[i++] = (Byte)data[7];
+                    bTorque[i++] = (Byte)data[8];
 
                     txBuf.AddRange(bTorque);
                     PMX1[0].Comm.synchronizeNoRead(txBuf);
@@ -336,6 +335,7 @@ namespace PMX
 
         public virtual void Dispose()
         {
+            Dispose(disposing: true);
         }
 
         /// <summary>
