@@ -173,6 +173,38 @@ public class WindowJob
         Assert.Equal(0, pmx.resetFullStatus(0));
         Assert.Equal(0, pmx.setMotorFree(0));
     }
+
+    /// <summary>
+    /// A port that is gone (closed here) or a reply cut short fails that one exchange, each of
+    /// the three kinds, and the next one still goes out.
+    /// </summary>
+    [Fact]
+    public async Task AFailedExchangeRefusesNoLaterOne()
+    {
+        using var bench = new Bench("COM4", servo: false);
+        var pmx = bench.Open();
+        using var other = new System.IO.Ports.SerialPort(bench.Path("COM4.servo")) { ReadTimeout = 1000 };
+        other.Open();
+        var group = new PmxGroupSync(new[] { new PmxMotor { Id = 1, Comm = pmx } });
+
+        pmx.close();
+        Assert.Equal(0xff00, pmx.LOAD(0));
+        Assert.Equal(0xff00, pmx.setMotorFree(0));
+        Assert.Throws<InvalidOperationException>(() => group.sendMotorGoalPosition());
+        Assert.True(pmx.open(bench.Path("COM4")));
+
+        // A reply whose Length byte says 3.
+        var reply = Task.Run(() =>
+        {
+            for (int i = 0; i < 8; i++) other.ReadByte();
+            other.Write(new byte[] { 0xFF, 0xFF, 0, 3, (byte)SendCmd.MotorWRITE, 0 }, 0, 6);
+        });
+        Assert.Equal(0xff00, pmx.setMotorFree(0));
+        await reply;
+
+        group.sendMotorGoalPosition();
+        Assert.Equal(0xFF, other.ReadByte());
+    }
 }
 
 public class GroupSyncJob

@@ -82,11 +82,12 @@ namespace PMX
             if (_isSynchronize == false)
             {
                 _isSynchronize = true;
-                pmxSerial.DiscardInBuffer();
-                synchronizeWrite(txBuf);
 
                 try
                 {
+                    pmxSerial.DiscardInBuffer();
+                    synchronizeWrite(txBuf);
+
                     // ReadByte blocks until a byte arrives or ReadTimeout expires. On expiry the
                     // exception is caught below.
                     for (int i = 0; i < rxLen; i++)
@@ -135,14 +136,15 @@ namespace PMX
             if (_isSynchronize == false)
             {
                 _isSynchronize = true;
-                pmxSerial.DiscardInBuffer();
-                synchronizeWrite(txBuf);
 
                 byte[] dH = new byte[6];
                 int all;
                 byte[] dD;
                 try
                 {
+                    pmxSerial.DiscardInBuffer();
+                    synchronizeWrite(txBuf);
+
                     // The first 6 bytes are always read. They include the length byte.
                     for (int i = 0; i < 6; i++)
                     {
@@ -157,12 +159,12 @@ namespace PMX
                 }
 
                 // The length byte counts the whole reply, header included. For example, a value of
-                // 10 means 4 more bytes follow the 6 already read.
+                // 10 means 4 more bytes follow the 6 already read; one below 6 fails the read.
                 all = dH[3];
-                dD = new byte[all - 6];
 
                 try
                 {
+                    dD = new byte[all - 6];
                     for (int i = 0; i < all - 6; i++)
                     {
                         Byte d = (byte)pmxSerial.ReadByte();
@@ -207,10 +209,16 @@ namespace PMX
             if (_isSynchronize == false)
             {
                 _isSynchronize = true;
-                pmxSerial.DiscardInBuffer();
-                synchronizeWrite(txBuf);
-
-                _isSynchronize = false;
+                try
+                {
+                    pmxSerial.DiscardInBuffer();
+                    synchronizeWrite(txBuf);
+                }
+                finally
+                {
+                    // A write that throws still frees the line for the next call.
+                    _isSynchronize = false;
+                }
                 return true;
             }
             else
