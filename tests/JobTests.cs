@@ -211,9 +211,9 @@ public class GroupSyncJob
 {
     /// <summary>
     /// Sends the goals of two motors (9000 and -4500) as a group into one end of a socat pair and
-    /// returns the first count bytes the other end got.
+    /// returns the count bytes the other end got; nothing follows them, nor a send once disposed.
     /// </summary>
-    static byte[] Send(int count, Action<PmxMotor>? setMode = null, bool thenNothing = false)
+    static byte[] Send(int count, Action<PmxMotor>? setMode = null)
     {
         using var bench = new Bench("COM3", servo: false);
         var pmx = bench.Open();
@@ -226,12 +226,9 @@ public class GroupSyncJob
 
         var got = new byte[count];
         for (int i = 0; i < count; i++) got[i] = (byte)other.ReadByte();
-        if (thenNothing)
-        {
-            group.Dispose();
-            group.sendMotorGoalPosition();
-            Assert.Throws<TimeoutException>(() => other.ReadByte());
-        }
+        group.Dispose();
+        group.sendMotorGoalPosition();
+        Assert.Throws<TimeoutException>(() => other.ReadByte());
         pmx.close();
         return got;
     }
@@ -239,17 +236,17 @@ public class GroupSyncJob
     [Fact]
     public void GoalsOfTwoMotorsInOneBroadcastFrameUntilDisposed()
     {
-        var got = Send(2 * 2 + 64, thenNothing: true);
+        var got = Send(11);
 
-        Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFE, 0x0B, 0xA1, 0xBC, 0x02, 0x28, 0x23, 0x6C, 0xEE }, got[..11]);
+        Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFE, 0x0B, 0xA1, 0xBC, 0x02, 0x28, 0x23, 0x6C, 0xEE }, got);
     }
 
     [Fact]
     public void SpeedAndHoldGoOutInTheirOwnFrames()
     {
-        var got = Send(2 * 2 + 64 + 64 + 64, m => (m.ControlMode, m.NextControlMode, m.TorqueMode) = (ControlMode.Speed, ControlMode.Speed, TorqueSwitchType.Hold));
+        var got = Send(11 + 9 + 9, m => (m.ControlMode, m.NextControlMode, m.TorqueMode) = (ControlMode.Speed, ControlMode.Speed, TorqueSwitchType.Hold));
 
-        Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFE, 0x09, 0xA1, 0xF5, 0x01, 0x02, 0x02 }, got[68..77]);
-        Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFE, 0x09, 0xA1, 0xF4, 0x01, 0x08, 0x00 }, got[132..141]);
+        Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFE, 0x09, 0xA1, 0xF5, 0x01, 0x02, 0x02 }, got[11..20]);
+        Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFE, 0x09, 0xA1, 0xF4, 0x01, 0x08, 0x00 }, got[20..29]);
     }
 }

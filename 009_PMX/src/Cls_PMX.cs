@@ -123,7 +123,7 @@ namespace PMX
                 bT[i++] = (byte)(tmp.CmdGoalPosition >> 8);
             }
 
-            txBuf.AddRange(bT);
+            txBuf.AddRange(bT.Take(i));
             PMX1[0].Comm.synchronizeNoRead(txBuf);
             rxBuf.Clear();
             txBuf.Clear();
@@ -146,7 +146,7 @@ namespace PMX
                     bControl[i++] = (Byte)data[7];
                     bControl[i++] = (Byte)data[8];
 
-                    txBuf.AddRange(bControl);
+                    txBuf.AddRange(bControl.Take(i));
                     PMX1[0].Comm.synchronizeNoRead(txBuf);
                     rxBuf.Clear();
                     txBuf.Clear();
@@ -171,7 +171,7 @@ namespace PMX
                     bTorque[i++] = (Byte)data[7];
                     bTorque[i++] = (Byte)data[8];
 
-                    txBuf.AddRange(bTorque);
+                    txBuf.AddRange(bTorque.Take(i));
                     PMX1[0].Comm.synchronizeNoRead(txBuf);
                     rxBuf.Clear();
                     txBuf.Clear();
