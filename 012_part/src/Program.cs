@@ -63,11 +63,11 @@ class Program
 
             // モデル番号
             ushort modelNum = BitConverter.ToUInt16(systemReadByte, 4);
-            Console.WriteLine("モデル番号:{0},{1}", modelNum, modelNum.ToString());
+            Console.WriteLine("モデル番号:{0},{1}", modelNum, modelNum.ToString("x"));
 
             // シリーズ
             ushort seriesNum = BitConverter.ToUInt16(systemReadByte, 6);
-            Console.WriteLine("シリーズ:{0},{1}", seriesNum, seriesNum.ToString());
+            Console.WriteLine("シリーズ:{0},{1}", seriesNum, seriesNum.ToString("x"));
 
             // ファームウェアバージョン
             Console.WriteLine("ファームウェアバージョン:{0} {1} {2} {3}", systemReadByte[11], systemReadByte[10], systemReadByte[9], systemReadByte[8]);
@@ -81,6 +81,7 @@ class Program
             Console.WriteLine("Error = 0x{0}", flag.ToString("x"));
             Console.WriteLine("エラーだったため以降の処理は中止しました");
 
+            pmx.close();
             return;
         }
 
@@ -98,6 +99,7 @@ class Program
         else
         {
             Console.WriteLine("シリアル番号が取得できないので終了します>> 0x{0}", flag.ToString("x"));
+            pmx.close();
             return;
         }
         //---------------------------------------------------->
