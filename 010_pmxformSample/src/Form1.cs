@@ -148,7 +148,8 @@ namespace pmx_formSample
                 UInt16 status1 = pmx.setControlMode(id, 1, 1);
                 // 目標位置
                 UInt16 status2 = pmx.setPosition(id, position);
-                checkStatus(status2, id);
+                // A failed mode change shows too.
+                checkStatus((UInt16)(status1 | status2), id);
             }
             else
             {
