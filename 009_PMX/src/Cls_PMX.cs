@@ -11,7 +11,7 @@ namespace PMX
     /// </summary>
     public class PmxGroupSync : IDisposable
     {
-        private List<PmxMotor> PMX1 = new List<PmxMotor>();
+        private List<PmxMotor> motors = new List<PmxMotor>();
         private PmxGroupSyncType _transactionType = PmxGroupSyncType.None;
 
         private bool disposedValue = false; // 중복 호출을 검색하려면
@@ -32,9 +32,9 @@ namespace PMX
         public PmxGroupSync(PmxMotor[] In_PMX)
         {
 
-            foreach (var t in In_PMX)
+            foreach (var motor in In_PMX)
             {
-                PMX1.Add(t);
+                motors.Add(motor);
             }
         }
 
@@ -47,11 +47,11 @@ namespace PMX
         // ID 중복 체크
         public Boolean _IsIDCheck()
         {
-            for (int i = 0; i < PMX1.Count; i++)
+            for (int i = 0; i < motors.Count; i++)
             {
-                for (int j = i + 1; j < PMX1.Count; j++)
+                for (int j = i + 1; j < motors.Count; j++)
                 {
-                    if (PMX1[i].Id == PMX1[j].Id)
+                    if (motors[i].Id == motors[j].Id)
                         return true;
                 }
             }
@@ -65,7 +65,7 @@ namespace PMX
         /// <param name="In_pmx"></param>
         public void Add(PmxMotor In_pmx)
         {
-            PMX1.Add(In_pmx);
+            motors.Add(In_pmx);
         }
 
         /// <summary>
@@ -74,9 +74,9 @@ namespace PMX
         /// <param name="In_pmx"></param>
         public void AddRange(PmxMotor[] In_pmx)
         {
-            foreach (var d in In_pmx)
+            foreach (var motor in In_pmx)
             {
-                PMX1.Add(d);
+                motors.Add(motor);
             }
         }
 
@@ -85,47 +85,45 @@ namespace PMX
         /// </summary>
         public void sendMotorGoalPosition()
         {
-            if (PMX1.Count == 0) return;
+            if (motors.Count == 0) return;
 
-            foreach (var tmp in PMX1)
+            foreach (var motor in motors)
             {
                 // This flag is cleared for every motor before the new goals go out.
-                tmp.runProfileFlg = false;
+                motor.runProfileFlg = false;
             }
 
             int i = 0;
-            List<Byte> txBuf, rxBuf;
+            List<Byte> txBuf;
 
             //RAM Write Goal Position
-            var bT = new Byte[2 * PMX1.Count + 64];
+            var bGoalPosition = new Byte[2 * motors.Count + 64];
             var bControl = new Byte[64];
             var bTorque = new Byte[64];
 
             txBuf = new List<byte>();
-            rxBuf = new List<byte>();
 
-            bT[i++] = (Byte)PMX1[0].Comm.txStartByte1;
-            bT[i++] = (Byte)(PMX1[0].Comm.txStartByte2 + (Byte)_transactionType);
-            bT[i++] = 0xfe;
+            bGoalPosition[i++] = motors[0].Comm.txStartByte1;
+            bGoalPosition[i++] = (Byte)(motors[0].Comm.txStartByte2 + (Byte)_transactionType);
+            bGoalPosition[i++] = 0xfe;
             // The length counts 7 header bytes plus 2 per motor. For 3 motors that is 13. The
             // value is cast to a byte, so very large groups wrap.
-            bT[i++] = (Byte)((2 * PMX1.Count) + 7);
-            bT[i++] = 0xa1;
+            bGoalPosition[i++] = (Byte)((2 * motors.Count) + 7);
+            bGoalPosition[i++] = (Byte)SendCmd.MemWRITE;
             // The address is sent low byte first: 700 is sent as 0xBC, 0x02.
-            bT[i++] = (byte)((int)RamAddrList.GoalCommandValue1 % 256);
-            bT[i++] = (byte)((int)RamAddrList.GoalCommandValue1 / 256);
+            bGoalPosition[i++] = (byte)((int)RamAddrList.GoalCommandValue1 % 256);
+            bGoalPosition[i++] = (byte)((int)RamAddrList.GoalCommandValue1 / 256);
 
-            foreach (var tmp in PMX1)
+            foreach (var motor in motors)
             {
                 // Each goal is sent low byte first, in the same order as the motor list. The order
                 // of the list therefore decides which goal belongs to which slot.
-                bT[i++] = (byte)(tmp.CmdGoalPosition % 256);
-                bT[i++] = (byte)(tmp.CmdGoalPosition >> 8);
+                bGoalPosition[i++] = (byte)(motor.CmdGoalPosition % 256);
+                bGoalPosition[i++] = (byte)(motor.CmdGoalPosition >> 8);
             }
 
-            txBuf.AddRange(bT.Take(i));
-            PMX1[0].Comm.synchronizeNoRead(txBuf);
-            rxBuf.Clear();
+            txBuf.AddRange(bGoalPosition.Take(i));
+            motors[0].Comm.synchronizeNoRead(txBuf);
             txBuf.Clear();
 
             // A mixed group reports Position, so no mode write is sent for it.
@@ -136,19 +134,18 @@ namespace PMX
                 i = 0;
                 foreach (var data in dataList)
                 {
-                    bControl[i++] = (Byte)PMX1[0].Comm.txStartByte1;
-                    bControl[i++] = (Byte)(PMX1[0].Comm.txStartByte2 + (Byte)_transactionType);
-                    bControl[i++] = (Byte)data[2];
-                    bControl[i++] = (Byte)data[3];
-                    bControl[i++] = (Byte)data[4];
-                    bControl[i++] = (Byte)data[5];
-                    bControl[i++] = (Byte)data[6];
-                    bControl[i++] = (Byte)data[7];
-                    bControl[i++] = (Byte)data[8];
+                    bControl[i++] = motors[0].Comm.txStartByte1;
+                    bControl[i++] = (Byte)(motors[0].Comm.txStartByte2 + (Byte)_transactionType);
+                    bControl[i++] = data[2];
+                    bControl[i++] = data[3];
+                    bControl[i++] = data[4];
+                    bControl[i++] = data[5];
+                    bControl[i++] = data[6];
+                    bControl[i++] = data[7];
+                    bControl[i++] = data[8];
 
                     txBuf.AddRange(bControl.Take(i));
-                    PMX1[0].Comm.synchronizeNoRead(txBuf);
-                    rxBuf.Clear();
+                    motors[0].Comm.synchronizeNoRead(txBuf);
                     txBuf.Clear();
                 }
             }
@@ -161,19 +158,18 @@ namespace PMX
                 i = 0;
                 foreach (var data in dataList)
                 {
-                    bTorque[i++] = (Byte)PMX1[0].Comm.txStartByte1;
-                    bTorque[i++] = (Byte)(PMX1[0].Comm.txStartByte2 + (Byte)_transactionType);
-                    bTorque[i++] = (Byte)data[2];
-                    bTorque[i++] = (Byte)data[3];
-                    bTorque[i++] = (Byte)data[4];
-                    bTorque[i++] = (Byte)data[5];
-                    bTorque[i++] = (Byte)data[6];
-                    bTorque[i++] = (Byte)data[7];
-                    bTorque[i++] = (Byte)data[8];
+                    bTorque[i++] = motors[0].Comm.txStartByte1;
+                    bTorque[i++] = (Byte)(motors[0].Comm.txStartByte2 + (Byte)_transactionType);
+                    bTorque[i++] = data[2];
+                    bTorque[i++] = data[3];
+                    bTorque[i++] = data[4];
+                    bTorque[i++] = data[5];
+                    bTorque[i++] = data[6];
+                    bTorque[i++] = data[7];
+                    bTorque[i++] = data[8];
 
                     txBuf.AddRange(bTorque.Take(i));
-                    PMX1[0].Comm.synchronizeNoRead(txBuf);
-                    rxBuf.Clear();
+                    motors[0].Comm.synchronizeNoRead(txBuf);
                     txBuf.Clear();
                 }
             }
@@ -185,29 +181,29 @@ namespace PMX
         /// </summary>
         public void runMotorProfile()
         {
-            if (PMX1.Count == 0) return;
+            if (motors.Count == 0) return;
 
             List<Byte> txBuf = new List<Byte>();
             
             var bRunProfile = new Byte[7];
 
-            bRunProfile[0] = 0xFF;
-            bRunProfile[1] = 0xFF;
+            bRunProfile[0] = this.motors[0].Comm.txStartByte1;
+            bRunProfile[1] = this.motors[0].Comm.txStartByte2;
             bRunProfile[2] = 0xFE;
-            bRunProfile[3] = (byte)(bRunProfile.Length + this.PMX1.Count * 2);
-            bRunProfile[4] = 0xA1;
+            bRunProfile[3] = (byte)(bRunProfile.Length + this.motors.Count * 2);
+            bRunProfile[4] = (byte)SendCmd.MemWRITE;
             bRunProfile[5] = (byte)((int)RamAddrList.GoalCommandValue1 % 256);
             bRunProfile[6] = (byte)((int)RamAddrList.GoalCommandValue1 / 256);
 
             txBuf.AddRange(bRunProfile);
 
-            for (int i = 0; i < this.PMX1.Count; i++)
+            for (int i = 0; i < this.motors.Count; i++)
             {
                 txBuf.Add(0x00);
                 txBuf.Add(0x80);
             }
 
-            this.PMX1[0].Comm.synchronizeNoRead(txBuf);
+            this.motors[0].Comm.synchronizeNoRead(txBuf);
             txBuf.Clear();
         }
 
@@ -217,7 +213,7 @@ namespace PMX
         /// </summary>
         private ControlMode _getMotorControlMode()
         {
-            var modes = this.PMX1.Select(pmx => pmx.ControlMode);
+            var modes = this.motors.Select(pmx => pmx.ControlMode);
             var mode = modes.First();
 
             bool modeConformity = true;
@@ -235,7 +231,7 @@ namespace PMX
         /// </summary>
         private TorqueSwitchType _getMotorTorqueMode()
         {
-            var modes = this.PMX1.Select(pmx => pmx.TorqueMode);
+            var modes = this.motors.Select(pmx => pmx.TorqueMode);
             var mode = modes.First();
 
             bool modeConformity = true;
@@ -252,15 +248,15 @@ namespace PMX
         /// motor, then repeats the ControlMode address. Only the first 9 bytes are copied into the
         /// outgoing frame.
         /// </summary>
-        private byte[] _getMotorMemWriteList(PmxMotor pmx)
+        private byte[] _getMotorControlModeMemWriteList(PmxMotor pmx)
         {
             byte[] result = new byte[11];
             
-            result[0] = (byte)pmx.Comm.txStartByte1;
+            result[0] = pmx.Comm.txStartByte1;
             result[1] = (byte)(pmx.Comm.txStartByte2 + (Byte)_transactionType);
             result[2] = 0xFE;
             result[3] = 0x09;
-            result[4] = 0xA1;
+            result[4] = (byte)SendCmd.MemWRITE;
             result[5] = (byte)((int)RamAddrList.ControlMode % 256);
             result[6] = (byte)((int)RamAddrList.ControlMode / 256);
             result[7] = (byte)pmx.ControlMode;
@@ -280,11 +276,11 @@ namespace PMX
         {
             byte[] result = new byte[11];
 
-            result[0] = (byte)pmx.Comm.txStartByte1;
+            result[0] = pmx.Comm.txStartByte1;
             result[1] = (byte)(pmx.Comm.txStartByte2 + (Byte)_transactionType);
             result[2] = 0xFE;
             result[3] = 0x09;
-            result[4] = 0xA1;
+            result[4] = (byte)SendCmd.MemWRITE;
             result[5] = (byte)((int)RamAddrList.TorqueSwitch % 256);
             result[6] = (byte)((int)RamAddrList.TorqueSwitch / 256);
             result[7] = (byte)pmx.TorqueMode;
@@ -302,11 +298,11 @@ namespace PMX
         {
             List<byte[]> dataList = new List<byte[]>();
 
-            foreach(var mode in this.PMX1.Select(pmx=>pmx.ControlMode))
+            foreach(var mode in this.motors.Select(pmx=>pmx.ControlMode))
             {
                 if(mode != ControlMode.Position)
                 {
-                    dataList.Add(_getMotorMemWriteList(this.PMX1.Where(pmx => pmx.ControlMode == mode).First()));
+                    dataList.Add(_getMotorControlModeMemWriteList(this.motors.Where(pmx => pmx.ControlMode == mode).First()));
                     break;
                 }
             }
@@ -321,11 +317,11 @@ namespace PMX
         {
             List<byte[]> dataList = new List<byte[]>();
 
-            foreach (var mode in this.PMX1.Select(pmx => pmx.TorqueMode))
+            foreach (var mode in this.motors.Select(pmx => pmx.TorqueMode))
             {
                 if (mode == TorqueSwitchType.Hold)
                 {
-                    dataList.Add(_getMotorTorqueSwitchMemWriteList(this.PMX1.Where(pmx => pmx.TorqueMode == mode).First()));
+                    dataList.Add(_getMotorTorqueSwitchMemWriteList(this.motors.Where(pmx => pmx.TorqueMode == mode).First()));
                     break;
                 }
             }
@@ -348,7 +344,7 @@ namespace PMX
             {
                 if (disposing)
                 {
-                    PMX1.Clear();
+                    motors.Clear();
                 }
 
                 disposedValue = true;
