@@ -309,7 +309,7 @@ namespace PMX
         /// <summary>
         /// CRC 계산을 위한 테이블.
         /// </summary>
-        private ushort[] crcTabel = new ushort[256] {
+        private ushort[] crcTable = new ushort[256] {
             0x0000, 0xC0C1, 0xC181, 0x0140, 0xC301, 0x03C0, 0x0280, 0xC241, 0xC601, 0x06C0, 0x0780, 0xC741, 0x0500, 0xC5C1, 0xC481, 0x0440,
             0xCC01, 0x0CC0, 0x0D80, 0xCD41, 0x0F00, 0xCFC1, 0xCE81, 0x0E40, 0x0A00, 0xCAC1, 0xCB81, 0x0B40, 0xC901, 0x09C0, 0x0880, 0xC841,
             0xD801, 0x18C0, 0x1980, 0xD941, 0x1B00, 0xDBC1, 0xDA81, 0x1A40, 0x1E00, 0xDEC1, 0xDF81, 0x1F40, 0xDD01, 0x1DC0, 0x1C80, 0xDC41,
@@ -354,10 +354,10 @@ namespace PMX
 
                 // The low byte of the running CRC is XORed with the data byte to pick the table
                 // entry.
-                tmp = (UInt16)(((UInt16)crc ^ it) & 0xff);
+                tmp = (UInt16)((crc ^ it) & 0xff);
                 // The CRC is shifted right by 8, which is a reflected (LSB-first) update, and then
                 // combined with the table entry.
-                crc = (UInt16)((((UInt16)crc) >> 8) ^ ((UInt16)crcTabel[tmp]));
+                crc = (UInt16)((crc >> 8) ^ crcTable[tmp]);
             }
 
             return crc;

@@ -92,8 +92,7 @@ namespace PMX
                     // exception is caught below.
                     for (int i = 0; i < rxLen; i++)
                     {
-                        Byte d = (byte)pmxSerial.ReadByte();
-                        rxBuf.Add(d);
+                        rxBuf.Add((byte)pmxSerial.ReadByte());
                     }
                     // Drops anything past rxLen so extra bytes cannot be taken as the start of the
                     // next reply.
@@ -148,8 +147,7 @@ namespace PMX
                     // The first 6 bytes are always read. They include the length byte.
                     for (int i = 0; i < 6; i++)
                     {
-                        Byte d = (byte)pmxSerial.ReadByte();
-                        dH[i] = d;
+                        dH[i] = (byte)pmxSerial.ReadByte();
                     }
                 }
                 catch (Exception)
@@ -167,8 +165,7 @@ namespace PMX
                     dD = new byte[all - 6];
                     for (int i = 0; i < all - 6; i++)
                     {
-                        Byte d = (byte)pmxSerial.ReadByte();
-                        dD[i] = d;
+                        dD[i] = (byte)pmxSerial.ReadByte();
                     }
                     pmxSerial.DiscardInBuffer();
                 }
