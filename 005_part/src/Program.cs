@@ -11,17 +11,17 @@ class Program
 {
     static async Task Main(string[] args)
     {
-        var mode1 = new PmxSerialClass();
+        var pmx = new PmxSerialClass();
 
-        var f_name = "COM4";
+        var com_name = "COM4";
         var baudrate = 115200;
         var timeout = 1000;
         byte id = 0x00;
-        mode1.logOutput = false;
+        pmx.logOutput = false;
 
-        var result1 = mode1.open(f_name, baudrate, Parity.None, timeout);
+        var open_flag = pmx.open(com_name, baudrate, Parity.None, timeout);
 
-        if (result1 == false)
+        if (open_flag == false)
         {
             Console.WriteLine("Serial not open. Exit program");
             // Exit code 0 even on failure, so callers cannot tell a failed open from success.
@@ -32,63 +32,63 @@ class Program
             Console.WriteLine("Serial Connect success");
         }
 
-        byte MODE = 5;
-        byte control_bit = 1;
-        ushort state_u = mode1.setControlMode(id, MODE, control_bit);
+        byte control_mode = 5;
+        byte write_opt = 1;
+        ushort flag = pmx.setControlMode(id, control_mode, write_opt);
 
-        Console.WriteLine("{0} {1}", "setControlMode", state_u.ToString("x"));
-
-
-        byte target_id = 5;
-        int[] state_ul;
+        Console.WriteLine("{0} {1}", "setControlMode", flag.ToString("x"));
 
 
-        state_u = mode1.setMotorReceive(id, target_id, control_bit);
-        Console.WriteLine("{0} {1}", "setMotorReceive", state_u.ToString("x"));
+        byte receive_mode = 5;
+        int[] receive_data;
 
-        // Torque is enabled only after receive is set; state_ul is assigned here as an out
+
+        flag = pmx.setMotorReceive(id, receive_mode, write_opt);
+        Console.WriteLine("{0} {1}", "setMotorReceive", flag.ToString("x"));
+
+        // Torque is enabled only after receive is set; receive_data is assigned here as an out
         // argument, so later prints always have an array to join.
-        state_u = mode1.setMotorTorqueOn(id, target_id, out state_ul, MODE);
-        Console.WriteLine("{0} {1}", "setMotorTorqueOn", state_u.ToString("x"));
+        flag = pmx.setMotorTorqueOn(id, receive_mode, out receive_data, control_mode);
+        Console.WriteLine("{0} {1}", "setMotorTorqueOn", flag.ToString("x"));
 
 
         int position_int = -32000;
         int velocity_int = 250;
         int[] position_and_velocity = new int[2] { position_int, velocity_int };
-        state_u = mode1.MotorWRITE(id, position_and_velocity, target_id, out state_ul, MODE);
-        Console.WriteLine("{0} {1}", "MotorWRITE", state_u.ToString("x"));
+        flag = pmx.MotorWRITE(id, position_and_velocity, receive_mode, out receive_data, control_mode);
+        Console.WriteLine("{0} {1}", "MotorWRITE", flag.ToString("x"));
 
-        // Header labels for state_ul: position, speed, current, estimated torque, PWM output,
+        // Header labels for receive_data: position, speed, current, estimated torque, PWM output,
         // motor temperature, CPU temperature, input voltage.
         Console.WriteLine("[位置, 速度, 電流, 推定トルク, PWM出力, モータ温度, CPU温度, 入力電圧]");
-        Console.WriteLine("[" + string.Join(", ", state_ul) + "]");
+        Console.WriteLine("[" + string.Join(", ", receive_data) + "]");
 
         // Waits 2000 ms after the first move before sending the second one.
         await Task.Delay(2000);
 
         int position_dou = -18000;
         int velocity_dou = 500;
-        state_u = mode1.MotorWRITEDouble(id, position_dou, velocity_dou, target_id, out state_ul, MODE);
-        Console.WriteLine("{0} {1}", "MotorWRITE(Double)", state_u.ToString("x"));
+        flag = pmx.MotorWRITEDouble(id, position_dou, velocity_dou, receive_mode, out receive_data, control_mode);
+        Console.WriteLine("{0} {1}", "MotorWRITE(Double)", flag.ToString("x"));
 
         Console.WriteLine("[位置, 速度, 電流, 推定トルク, PWM出力, モータ温度, CPU温度, 入力電圧]");
-        Console.WriteLine("[" + string.Join(", ", state_ul) + "]");
+        Console.WriteLine("[" + string.Join(", ", receive_data) + "]");
 
 
         await Task.Delay(1000);
 
-        // read_flag receives the torque switch, and state_ul is replaced by the fresh reply.
-        byte read_flag = 0;
-        state_u = mode1.MotorREAD(id, target_id, out read_flag, out state_ul, MODE);
-        Console.WriteLine("{0} {1}", "MotorREAD", state_u.ToString("x"));
+        // torque_sw receives the torque switch, and receive_data is replaced by the fresh reply.
+        byte torque_sw = 0;
+        flag = pmx.MotorREAD(id, receive_mode, out torque_sw, out receive_data, control_mode);
+        Console.WriteLine("{0} {1}", "MotorREAD", flag.ToString("x"));
 
         Console.WriteLine("[位置, 速度, 電流, 推定トルク, PWM出力, モータ温度, CPU温度, 入力電圧]");
-        Console.WriteLine("[" + string.Join(", ", state_ul) + "]");
+        Console.WriteLine("[" + string.Join(", ", receive_data) + "]");
 
-        state_u = mode1.setMotorFree(id);
-        Console.WriteLine("{0} {1}", "setMotorFree", state_u.ToString("x"));
+        flag = pmx.setMotorFree(id);
+        Console.WriteLine("{0} {1}", "setMotorFree", flag.ToString("x"));
 
-        mode1.close();
+        pmx.close();
 
     }
 }
