@@ -135,8 +135,7 @@ class Program
         await Task.Delay(1500);
 
         Console.WriteLine("トルクスイッチに2(Free)を書き込みます");
-        // The literal 1 here has the same value as ForcedWriteOpt.
-        flag = pmx.setTorqueSwitch(ServoID, 2, 1);
+        flag = pmx.setTorqueSwitch(ServoID, 2, ForcedWriteOpt);
         Console.WriteLine("0x{0}", flag.ToString("x"));
 
         pmx.close();

@@ -49,7 +49,6 @@ class Program
             // -9000 in 0.01deg units is -90 degrees; the later 9000 is +90 degrees.
             int pos = -9000;				    // Set Position(0.01deg)
             int time = 1000;					// Set Time(1000=1s)
-            int[] writeDatas = new int[] {pos, time};
             flag = pmx.MotorWRITEDouble(ServoID, pos, time, receiveMode, out receiveData, controlMode);
             Console.WriteLine("MotorWRITE(Double) 0x{0}", flag.ToString("x"));
             Console.WriteLine("[位置, 速度, 電流, 推定トルク, PWM出力, モータ温度, CPU温度, 入力電圧]");
