@@ -68,7 +68,7 @@ namespace pmx_formSample
             // Items were added as boxed ints, so the cast only holds while the list is filled with
             // int values.
             int baudrate = (int)baudrateComboBox.SelectedItem;
-            bool ret = pmx.open(comName, baudrate, Parity.None, (int)1000);
+            bool ret = pmx.open(comName, baudrate, Parity.None, 1000);
             if (ret == false)
             {
                 MessageBox.Show("接続できませんでした。", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
