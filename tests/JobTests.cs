@@ -94,7 +94,7 @@ public class ConsoleJobs
         Assert.Equal(0, pmx.setMotorTorqueOn(0));
         pmx.close();
 
-        Assert.Contains("ReBootコマンドが正常に動作しました( 0x0 )", bench.Run("011_ReBootSample"));
+        Assert.Contains("ReBootコマンドが正常に動作しました( 0x0 )", bench.Run("ReBoot_Sample"));
 
         pmx.open(bench.Path("COM3"));
         Assert.Equal(0, pmx.MotorREAD(0, 0, out var torqueSw, out _, 1));
